@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine, not the engine: a camera whose Render plays the renderer's part
 // without pixels, recording on its target texture which renderers it drew.
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -16,15 +15,10 @@ namespace UnityEngine
         const int ScreenWidth = 1920;
         const int ScreenHeight = 1080;
 
-        public Camera()
-        {
-            cullingMask = -1;
-        }
-
         public Color backgroundColor { get; set; }
         public CameraClearFlags clearFlags { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public int cullingMask { get; set; }
+        public int cullingMask { get; set; } = -1;
 
         public int pixelWidth
         {
@@ -58,17 +52,17 @@ namespace UnityEngine
             }
 
             var target = targetTexture;
-            var visible = GameObject.ActiveObjects()
-                .Where(go => (cullingMask & (1 << go.layer)) != 0 && go.GetComponent<Renderer>() != null)
+            var drawn = GameObject.ActiveObjects()
+                .Where(go => (cullingMask & (1 << go.layer)) != 0)
+                .Select(go => go.GetComponent<Renderer>())
+                .Where(renderer => renderer != null)
                 .ToList();
-            var drawn = new List<Renderer>();
-            foreach (var go in visible)
+            foreach (var renderer in drawn)
             {
-                foreach (var behaviour in go.Components.OfType<Behaviour>().Where(b => b.enabled).ToList())
+                foreach (var behaviour in renderer.gameObject.Components.OfType<Behaviour>().Where(b => b.enabled).ToList())
                 {
                     behaviour.SendMessage("OnWillRenderObject");
                 }
-                drawn.Add(go.GetComponent<Renderer>());
             }
             if (target != null)
             {
