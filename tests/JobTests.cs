@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Talroza.SpriteAlphaMask.Core.Components;
 using Talroza.SpriteAlphaMask.Core.Model;
 using UnityEngine;
@@ -135,15 +136,31 @@ namespace SpriteAlphaMask.Tests
             var texture = MaskTexture(sprite);
             Assert.True(texture != null);
 
+            // A layer collected without Dispose leaves its texture to a Dispose on the main thread.
+            var collected = TextureOfACollectedLayer();
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+            Assert.True(collected != null);
+
             var system = mask.AlphaSpriteMaskSystem;
             system.enabled = false;
             Assert.True(texture == null);
+            Assert.True(collected == null);
             Assert.True(maskCamera == null);
 
             var intervalChanged = typeof(AlphaMaskSprite).GetField("SortingOrderIntervalChanged", BindingFlags.Instance | BindingFlags.NonPublic);
             Assert.NotNull(intervalChanged.GetValue(mask));
             Object.Destroy(system.gameObject);
             Assert.Null(intervalChanged.GetValue(mask));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static RenderTexture TextureOfACollectedLayer()
+        {
+            var layer = System.Activator.CreateInstance(typeof(SpriteAlphaMaskSystem).Assembly.GetType("Talroza.SpriteAlphaMask.Core.Model.MaskLayer"));
+            var texture = new RenderTexture(4, 4, 0);
+            layer.GetType().GetField("Texture").SetValue(layer, texture);
+            return texture;
         }
     }
 }

@@ -211,13 +211,17 @@ namespace Talroza.SpriteAlphaMask.Core.Components
             foreach (var mask in allMasks)
             {
                 // Masks already tied to a system keep it. The setter registers the mask with this
-                // one.
+                // one, so a disabled mask is unregistered again.
                 if (mask.AlphaSpriteMaskSystem == null)
                 {
                     mask.AlphaSpriteMaskSystem = this;
                     if (mask.isActiveAndEnabled && !IsRegistered(mask))
                     {
                         RegisterMask(mask);
+                    }
+                    else if (!mask.isActiveAndEnabled)
+                    {
+                        UnregisterMask(mask);
                     }
                 }
             }

@@ -10,6 +10,7 @@ namespace UnityEngine
     {
         static int lastInstanceId;
         readonly int instanceId = Interlocked.Increment(ref lastInstanceId);
+        readonly int mainThreadId = Environment.CurrentManagedThreadId;
         volatile bool destroyed;
 
         public string name { get; set; }
@@ -59,8 +60,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Acts at once, as DestroyImmediate does. Only sets a flag for an object that is not a
-        /// GameObject or a component, so it is safe from a finalizer thread.
+        /// Acts at once, as DestroyImmediate does.
         /// </summary>
         public static void Destroy(Object obj)
         {
@@ -71,6 +71,12 @@ namespace UnityEngine
         {
             if (obj != null)
             {
+                // The engine destroys objects only on its main thread, here the one that made the
+                // object: a finalizer's call throws.
+                if (Environment.CurrentManagedThreadId != obj.mainThreadId)
+                {
+                    throw new InvalidOperationException("Destroy can only be called from the main thread.");
+                }
                 obj.Release();
             }
         }
