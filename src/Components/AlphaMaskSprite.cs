@@ -137,10 +137,6 @@ namespace Talroza.SpriteAlphaMask.Core.Components
 
         private void OnWillRenderObject()
         {
-            if (AlphaSpriteMaskSystem != null && AlphaSpriteMaskSystem.IsRenderingMask)
-            {
-                var currentSortingOrderInterval = AlphaSpriteMaskSystem.CurrentRenderingSortingOrderInterval;
-            }
         }
 
         private void OnCameraPostRender(Camera cam)

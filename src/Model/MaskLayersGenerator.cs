@@ -18,8 +18,7 @@ namespace Talroza.SpriteAlphaMask.Core.Model
             /// </summary>
             public int Compare(AlphaMaskSprite x, AlphaMaskSprite y)
             {
-                var fromX = x.SortingOrderInterval.From;
-                return fromX.CompareTo(y.SortingOrderInterval.From);
+                return x.SortingOrderInterval.From.CompareTo(y.SortingOrderInterval.From);
             }
         }
 
@@ -57,7 +56,6 @@ namespace Talroza.SpriteAlphaMask.Core.Model
                             Dirty = true,
                             SortingOrderInterval = new SortingOrderInterval(from, layer.Limits[i]),
                         });
-                        var ml = maskLayers[maskLayers.Count - 1];
                         from = layer.Limits[i];
                     }
                 }
