@@ -236,7 +236,7 @@ namespace Talroza.SpriteAlphaMask.Core.Components
             }
 
             // onPreCull records which camera is rendering.
-            Camera.onPreCull += OnCameraPreRender;
+            Camera.onPreCull += OnCameraPreCull;
             Camera.onPostRender += OnCameraPostRender;
 
             this.GenerateLayers();
@@ -247,7 +247,7 @@ namespace Talroza.SpriteAlphaMask.Core.Components
             this.Clean();
             maskIntervalRegistry.MaskIntervalRegistryChanged -= MaskRegistry_IntervalRegistryChanged;
 
-            Camera.onPreCull -= OnCameraPreRender;
+            Camera.onPreCull -= OnCameraPreCull;
             Camera.onPostRender -= OnCameraPostRender;
         }
 
@@ -257,7 +257,7 @@ namespace Talroza.SpriteAlphaMask.Core.Components
             MaskIntervalRegistry.Clear();
         }
 
-        private void OnCameraPreRender(Camera cam)
+        private void OnCameraPreCull(Camera cam)
         {
             // The mask camera's own callbacks are ignored, so the main camera stays current during
             // the nested Render.

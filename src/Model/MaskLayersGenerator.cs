@@ -33,19 +33,19 @@ namespace Talroza.SpriteAlphaMask.Core.Model
             var sortedMasks = maskRegistry.Masks;
             if (sortedMasks.Count > 0)
             {
-                var interceptingSpriteMaskGroups = GenerateGroups(sortedMasks);
-                foreach (var layer in interceptingSpriteMaskGroups)
+                var maskGroups = GenerateGroups(sortedMasks);
+                foreach (var group in maskGroups)
                 {
                     // Masks [0,10] and [5,15] give limits 0, 5, 10, 15 and layers [0,5], [5,10],
                     // [10,15]. Neighbouring layers share a limit, and since the test is inclusive,
                     // a mask touching that limit joins both.
-                    int from = layer.Limits[0];
-                    for (int i = 1; i < layer.Limits.Count; i++)
+                    int from = group.Limits[0];
+                    for (int i = 1; i < group.Limits.Count; i++)
                     {
                         var orderedMasks = new List<AlphaMaskSprite>();
-                        foreach (var mask in layer.Masks)
+                        foreach (var mask in group.Masks)
                         {
-                            if (mask.SortingOrderInterval.To >= from && mask.SortingOrderInterval.From <= layer.Limits[i])
+                            if (mask.SortingOrderInterval.To >= from && mask.SortingOrderInterval.From <= group.Limits[i])
                             {
                                 orderedMasks.Add(mask);
                             }
@@ -54,9 +54,9 @@ namespace Talroza.SpriteAlphaMask.Core.Model
                         {
                             Masks = orderedMasks,
                             Dirty = true,
-                            SortingOrderInterval = new SortingOrderInterval(from, layer.Limits[i]),
+                            SortingOrderInterval = new SortingOrderInterval(from, group.Limits[i]),
                         });
-                        from = layer.Limits[i];
+                        from = group.Limits[i];
                     }
                 }
             }
